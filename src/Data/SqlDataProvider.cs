@@ -8,7 +8,6 @@ using DotNetNuke;
 using DotNetNuke.Framework.Providers;
 using DotNetNuke.Common.Utilities;
 
-using belverex.DNN.Modules.Form.Components;
 
 namespace belverex.DNN.Modules.Form.Data
 {

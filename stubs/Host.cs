@@ -1,0 +1,56 @@
+// Stand-in for the DotNetNuke host: the part of its configuration and its database that the
+// other stand-ins share. The host's settings come from the application's configuration file.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Web.Hosting;
+using Npgsql;
+
+namespace DotNetNuke
+{
+    internal static class Host
+    {
+        public static string Setting(string key, string fallback)
+        {
+            return ConfigurationManager.AppSettings[key] ?? fallback;
+        }
+
+        /// <summary>Maps "~/x/y" to the site's folder, or to SiteRoot (else the program's folder) outside a web site.</summary>
+        public static string MapPath(string virtualPath)
+        {
+            if (HostingEnvironment.IsHosted)
+                return HostingEnvironment.MapPath(virtualPath);
+            string root = Setting("SiteRoot", AppDomain.CurrentDomain.BaseDirectory);
+            return Path.Combine(root, virtualPath.TrimStart('~', '/').Replace('/', Path.DirectorySeparatorChar));
+        }
+
+        public static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object[] values)
+        {
+            var cmd = new NpgsqlCommand(sql, connection);
+            for (int i = 0; i < values.Length; i++)
+                cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+            return cmd;
+        }
+
+        /// <summary>Runs one statement with @p0, @p1, ... as its values and returns its rows.</summary>
+        public static List<object[]> Query(string sql, params object[] values)
+        {
+            var rows = new List<object[]>();
+            using (var connection = new NpgsqlConnection(Common.Utilities.Config.GetConnectionString()))
+            {
+                connection.Open();
+                using (var reader = Command(connection, sql, values).ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+                }
+            }
+            return rows;
+        }
+    }
+}
