@@ -29,6 +29,28 @@
             Pane.Controls.Add(new LiteralControl(html.ToString()));
         }
     }
+
+    // Mono's list controls leave out the disabled mark of an item that IIS's ASP.NET renders.
+    protected override void OnPreRender(EventArgs e)
+    {
+        base.OnPreRender(e);
+        MarkDisabled(this);
+    }
+
+    // Mono indents a text area's content with a tab that the browser would post back; no indent.
+    protected override HtmlTextWriter CreateHtmlTextWriter(System.IO.TextWriter tw)
+    {
+        return new HtmlTextWriter(tw, string.Empty);
+    }
+
+    private static void MarkDisabled(Control control)
+    {
+        if (control is ListControl)
+            foreach (ListItem item in ((ListControl)control).Items)
+                if (!item.Enabled) item.Attributes["disabled"] = "disabled";
+        foreach (Control child in control.Controls)
+            MarkDisabled(child);
+    }
 </script>
 <!DOCTYPE html>
 <html>

@@ -659,9 +659,12 @@ namespace belverex.DNN.Modules.Form.UI
         this.FormItemHelpTextTextBox.Text = this.Aquarium.TryGetValue("FormItemHelpText." + ctrl.CurrentLocale, out value) ? value : string.Empty;
       }
 
+      // The type comes from the list, not from FormItem, so a type picked but not yet saved is
+      // used.
+      FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
       if (this.FormItemValuesPanel.Visible)
       {
-        if (this.FormItem.FormItemType == FormItemType.Label)
+        if (formItemType == FormItemType.Label)
         {
           // Only Label values are stored HTML-encoded, so only they are decoded for display.
           this.FormItemValuesTextBox.Text = this.Aquarium.TryGetValue("FormItemValue." + ctrl.CurrentLocale, out value) ? this.Server.HtmlDecode(value) : string.Empty;
@@ -671,9 +674,6 @@ namespace belverex.DNN.Modules.Form.UI
           this.FormItemValuesTextBox.Text = this.Aquarium.TryGetValue("FormItemValue." + ctrl.CurrentLocale, out value) ? value : string.Empty;
         }
 
-        // The type comes from the list, not from FormItem, so a type picked but not yet saved is
-        // used.
-        FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
         if (formItemType != FormItemType.Date)
         {
           // Apart from Date, a value is required only when Helpers.ValueRequired says so for the
@@ -1243,6 +1243,8 @@ namespace belverex.DNN.Modules.Form.UI
     protected void UpdateAquarium(string locale)
     {
       string value;
+      // The type picked in the list, which a new item has not stored yet.
+      FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
 
       if (this.FormItemLabelPanel.Visible)
       {
@@ -1269,7 +1271,7 @@ namespace belverex.DNN.Modules.Form.UI
       {
         if (this.Aquarium.TryGetValue("FormItemValue." + locale, out value))
         {
-          switch (this.formItem.FormItemType)
+          switch (formItemType)
           {
             case FormItemType.Label:
               this.Aquarium["FormItemValue." + locale] = this.PortalSecurity.InputFilter(this.FormItemValuesTextBox.Text, PortalSecurity.FilterFlag.NoMarkup).Trim();
@@ -1304,7 +1306,7 @@ namespace belverex.DNN.Modules.Form.UI
         }
         else
         {
-          switch (this.formItem.FormItemType)
+          switch (formItemType)
           {
             case FormItemType.Label:
               this.Aquarium.Add("FormItemValue." + locale, this.PortalSecurity.InputFilter(this.FormItemValuesTextBox.Text.Trim(), PortalSecurity.FilterFlag.NoMarkup));
