@@ -77,7 +77,7 @@ namespace DotNetNuke.Common.Utilities
     {
         public static string GetConnectionString()
         {
-            return ConfigurationManager.ConnectionStrings["SiteSqlServer"].ConnectionString;
+            return Host.ConnectionString("SiteSqlServer");
         }
     }
 
@@ -146,7 +146,7 @@ namespace DotNetNuke.Framework.Providers
 
         public static ProviderConfiguration GetProviderConfiguration(string strProvider)
         {
-            return (ProviderConfiguration)ConfigurationManager.GetSection("dotnetnuke/" + strProvider);
+            return (ProviderConfiguration)Host.Section("dotnetnuke/" + strProvider, new ProviderConfigurationHandler());
         }
     }
 

@@ -11,9 +11,38 @@ namespace DotNetNuke
 {
     internal static class Host
     {
+        private static Configuration _file;
+
+        /// <summary>
+        /// Outside a web site, the program's own configuration file, opened directly: once System.Web
+        /// has a request context, Mono's ConfigurationManager looks for a web site's instead.
+        /// </summary>
+        private static Configuration File
+        {
+            get
+            {
+                return _file ?? (_file = ConfigurationManager.OpenMappedExeConfiguration(
+                    new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None));
+            }
+        }
+
         public static string Setting(string key, string fallback)
         {
-            return ConfigurationManager.AppSettings[key] ?? fallback;
+            return (HostingEnvironment.IsHosted ? ConfigurationManager.AppSettings[key] : File.AppSettings.Settings[key]?.Value) ?? fallback;
+        }
+
+        public static string ConnectionString(string name)
+        {
+            return (HostingEnvironment.IsHosted ? ConfigurationManager.ConnectionStrings[name] : File.ConnectionStrings.ConnectionStrings[name]).ConnectionString;
+        }
+
+        public static object Section(string name, IConfigurationSectionHandler handler)
+        {
+            if (HostingEnvironment.IsHosted)
+                return ConfigurationManager.GetSection(name);
+            var xml = new System.Xml.XmlDocument();
+            xml.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            return handler.Create(null, null, xml.SelectSingleNode("configuration/" + name));
         }
 
         /// <summary>Maps "~/x/y" to the site's folder, or to SiteRoot (else the program's folder) outside a web site.</summary>

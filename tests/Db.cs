@@ -45,3 +45,22 @@ namespace belverex.DNN.Modules.Form.Tests
         }
     }
 }
+
+namespace belverex.DNN.Modules.Form.Tests
+{
+    /// <summary>Test helper: a request context on plain http, as the host gives the module's code.</summary>
+    internal class Request : System.Web.Hosting.SimpleWorkerRequest
+    {
+        private Request() : base("/", AppDomain.CurrentDomain.BaseDirectory, "Default.aspx", "", System.IO.TextWriter.Null) { }
+
+        public override string GetServerVariable(string name)
+        {
+            return name == "HTTPS" ? "off" : base.GetServerVariable(name);
+        }
+
+        public static void Enter()
+        {
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new Request());
+        }
+    }
+}

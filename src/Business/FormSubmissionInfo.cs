@@ -282,7 +282,7 @@ namespace belverex.DNN.Modules.Form.Business
                             }
                             if (!String.IsNullOrEmpty(formItem.FormItemSelectedValue) && !String.IsNullOrEmpty(formItem.FormItemOtherValue))
                             {
-                                formResult.Append(Localization.GetString("Other.Text", "~/DesktopModules/dorlaBex/App_LocalResources/SharedResources.ascx.resx"));
+                                formResult.Append(Localization.GetString("Other.Text", "~/DesktopModules/dorlaBex/App_LocalResources/SharedResources.resx"));
                                 formResult.Append(": ");
                                 formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemOtherValue));
                                 formResult.Append("\r\n");
@@ -405,14 +405,14 @@ namespace belverex.DNN.Modules.Form.Business
                 {
                     // Nachschauen, ob das aktuelle Element ein Group-Element ist:
                     String formItemlabelGroup = String.Empty;
-                    if (showGroupItem && !String.IsNullOrEmpty(Convert.ToString(FormSubmissionController.Settings["GroupOutputBy"])))
+                    if (!String.IsNullOrEmpty(Convert.ToString(FormSubmissionController.Settings["GroupOutputBy"])))
                     {
                         formItemlabelGroup = BabelFishController.GetString(PortalID, FormSubmissionController.PortalSettings.DefaultLanguage, String.Concat("belverex.Form.FormItem.", Convert.ToString(FormSubmissionController.Settings["GroupOutputBy"]).Substring(10)), "FormItemLabel").StringText;
                     }
 
                     // Nachschauen, ob das aktuelle Element ein Headline-Element ist:
                     String formItemlabelHeadline = String.Empty;
-                    if (showHeaderItem && !String.IsNullOrEmpty(Convert.ToString(FormSubmissionController.Settings["RenderAsHeadline"])))
+                    if (!String.IsNullOrEmpty(Convert.ToString(FormSubmissionController.Settings["RenderAsHeadline"])))
                     {
                         formItemlabelHeadline = BabelFishController.GetString(PortalID, FormSubmissionController.PortalSettings.DefaultLanguage, String.Concat("belverex.Form.FormItem.", Convert.ToString(FormSubmissionController.Settings["RenderAsHeadline"]).Substring(10)), "FormItemLabel").StringText;
                     }
