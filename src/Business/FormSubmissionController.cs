@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -1353,9 +1354,7 @@ namespace belverex.DNN.Modules.Form.Business
                 //2. we need moduleID and FormItem.SelectedValue for each entry with Type = 8 for all submissions for the module
                 Helpers.CheckFolder(portalID, string.Format("belverex/dorlaBex/{0}/{1}", "ReceivedFiles", moduleID), true);
                 PortalSettings ps = new PortalSettings(portalID);
-                // The old flat folder is checked once per module. It is deleted after the first
-                // module's files have been moved, so later modules find no folder and their files
-                // are not moved.
+                // The old flat folder is checked once per module, and deleted once it is empty.
                 DotNetNuke.Services.FileSystem.IFolderInfo fi = DotNetNuke.Services.FileSystem.FolderManager.Instance.GetFolder(portalID, "dorlaBex_ReceivedFiles");
                 if (fi != null)
                 {
@@ -1381,9 +1380,11 @@ namespace belverex.DNN.Modules.Form.Business
                             }
                         }
                     }
-                    // Deletes the old folder once all submissions of this module have been
-                    // processed. If anything before this line throws, the folder is kept.
-                    DotNetNuke.Services.FileSystem.FolderManager.Instance.DeleteFolder(DotNetNuke.Services.FileSystem.FolderManager.Instance.GetFolder(portalID, fi.FolderName));
+                    // Deletes the old folder once no file is left in it, so that the modules
+                    // after this one still find theirs. If anything before this line throws, the
+                    // folder is kept.
+                    if (!Directory.EnumerateFileSystemEntries(fi.PhysicalPath).Any())
+                        DotNetNuke.Services.FileSystem.FolderManager.Instance.DeleteFolder(DotNetNuke.Services.FileSystem.FolderManager.Instance.GetFolder(portalID, fi.FolderName));
                 }
             }
             catch (Exception exc)
