@@ -17,8 +17,9 @@ cp stubs/SharedResources.resx site/Resources/
 PGPASSWORD=form psql -q -h 127.0.0.1 -U form -d form -c \
     "INSERT INTO modules VALUES (1, 0, 1, 1, 'belverex Form', 'dorlaBex') ON CONFLICT DO NOTHING"
 
-[ -f run/fastcgi.pid ] && kill "$(cat run/fastcgi.pid)" 2>/dev/null || true
-[ -f run/nginx.pid ] && kill "$(cat run/nginx.pid)" 2>/dev/null || true
+# Stops an example started before, from this folder or another.
+pkill -f "fastcgi-mono-server4.* /socket=tcp:127.0.0.1:$fcgi " || true
+pkill -f "nginx -c .*/run/nginx.conf" || true
 sleep 1
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /socket=tcp:127.0.0.1:$fcgi /applications=/:$top/site/ >run/fastcgi.log 2>&1 &
