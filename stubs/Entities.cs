@@ -80,13 +80,13 @@ namespace DotNetNuke.Entities.Modules
         public void UpdateModuleSetting(int moduleId, string settingName, string settingValue)
         {
             Host.Query("INSERT INTO modulesettings (moduleid, settingname, settingvalue) VALUES (@p0, @p1, @p2) " +
-                "ON CONFLICT (moduleid, settingname) DO UPDATE SET settingvalue = EXCLUDED.settingvalue RETURNING moduleid",
+                "ON CONFLICT (moduleid, settingname) DO UPDATE SET settingvalue = EXCLUDED.settingvalue",
                 moduleId, settingName, settingValue);
         }
 
         public void DeleteModuleSetting(int moduleId, string settingName)
         {
-            Host.Query("DELETE FROM modulesettings WHERE moduleid = @p0 AND settingname = @p1 RETURNING moduleid", moduleId, settingName);
+            Host.Query("DELETE FROM modulesettings WHERE moduleid = @p0 AND settingname = @p1", moduleId, settingName);
         }
     }
 

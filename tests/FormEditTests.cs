@@ -49,5 +49,22 @@ namespace belverex.DNN.Modules.Form.Tests
             Assert.Contains("The label is missing in the portal's default language.", browser.Html);
             Assert.Empty(controller.GetAll(moduleId));
         }
+    
+        [Fact]
+        public void ANewDateItemKeepsItsDefaultDateAndRefusesOtherText()
+        {
+            int moduleId = Db.NewModule();
+            var browser = new Browser().Get("Default.aspx?tabid=2&mid=" + moduleId + "&ctl=Edit");
+            browser.Post("FormEdit$FormItemTypeList", ("FormItemTypeList", ((int)FormItemType.Date).ToString()));
+            browser.Post(Update, ("FormItemLabelTextBox", "Born"), ("FormItemValuesTextBox", "no date"));
+            Assert.Contains("The value is not a valid date.", browser.Html);
+            browser.Post(Update, ("FormItemLabelTextBox", "Born"), ("FormItemValuesTextBox", "3/4/2001"));
+
+            var item = Culture.In("en-US", () => controller.GetAll(moduleId)).Single();
+            Assert.Equal(FormItemType.Date, item.FormItemType);
+            Assert.Equal(new System.DateTime(2001, 3, 4).ToBinary().ToString(), item.FormItemValue);
+            browser.Get("Default.aspx?tabid=2&mid=" + moduleId + "&ctl=Edit&FormItemID=" + item.FormItemID);
+            Assert.Equal("3/4/2001", browser.Fields()["FormEdit$FormItemValuesTextBox"]);
+        }
     }
 }
