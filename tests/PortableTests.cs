@@ -34,13 +34,17 @@ namespace belverex.DNN.Modules.Form.Tests
                 new Dictionary<string, string> { { "FormItemLabel.en-US", en }, { "FormItemLabel.de-DE", de } });
         }
 
-        private static string Upload(string file)
+        /// <summary>A submission with an upload item CV0, CV1, ... for each file name.</summary>
+        private static string Upload(params string[] files)
         {
-            return "<formSubmission><formItem><formItemType>12</formItemType><formItemSelectedValue>" + file +
-                "</formItemSelectedValue><formItemLabel>CV</formItemLabel></formItem></formSubmission>";
+            return "<formSubmission>" + string.Concat(files.Select((file, i) => "<formItem><formItemType>12</formItemType><formItemSelectedValue>" + file +
+                "</formItemSelectedValue><formItemLabel>CV" + i + "</formItemLabel></formItem>")) + "</formSubmission>";
         }
 
-        /// <summary>Exports a module with two items in two languages, its settings, a portal theme and a submission with a file.</summary>
+        /// <summary>
+        /// Exports a module with two items in two languages, its settings (Name the sender), a portal theme, a submission
+        /// with two files and one without.
+        /// </summary>
         private (int Source, string Export) ExportedModule(string file)
         {
             int source = Db.NewModule();
@@ -49,15 +53,18 @@ namespace belverex.DNN.Modules.Form.Tests
             modules.UpdateModuleSetting(source, "GroupOutputBy", "[FORMITEM]" + city);
             modules.UpdateModuleSetting(source, "RenderAsHeadline", "[FORMITEM]" + name);
             modules.UpdateModuleSetting(source, "AddToDropDownList", "[FORMITEM]" + name);
-            modules.UpdateModuleSetting(source, "SenderAddress", "[HOST]");
+            modules.UpdateModuleSetting(source, "SenderAddress", "[FORMITEM]" + name);
+            modules.UpdateModuleSetting(source, "RedirectUrl", "http://example.org/thanks?a=1&b=2");
             modules.UpdateModuleSetting(source, "ShowLabels", "True");
             modules.UpdateModuleSetting(source, "Theme", Theme(source));
             new BabelFishController().Add(0, "de-DE", "belverex.Form.Settings." + source, "Subject", "Neu");
             Directory.CreateDirectory(Path.GetDirectoryName(ThemeFile(source)));
             File.WriteAllText(ThemeFile(source), ".plain { color: red }");
-            controller.Add(source, new DateTime(2026, 5, 6, 7, 8, 9), Upload(file), true, "10.0.0.1", "de-DE");
+            controller.Add(source, new DateTime(2026, 5, 6, 7, 8, 9), Upload(file, "photo.txt"), true, "10.0.0.1", "de-DE");
+            controller.Add(source, new DateTime(2026, 5, 7), Upload(), true, "10.0.0.1", "de-DE");
             Directory.CreateDirectory(Path.GetDirectoryName(Received(source, file)));
             File.WriteAllText(Received(source, file), "my cv");
+            File.WriteAllText(Received(source, "photo.txt"), "my photo");
 
             string export = controller.ExportModule(source);
             File.Delete(ThemeFile(source));
@@ -90,17 +97,28 @@ namespace belverex.DNN.Modules.Form.Tests
             Assert.Equal("[FORMITEM]" + imported[0].FormItemID, settings["GroupOutputBy"]);
             Assert.Equal("[FORMITEM]" + imported[1].FormItemID, settings["RenderAsHeadline"]);
             Assert.Equal("[FORMITEM]" + imported[1].FormItemID, settings["AddToDropDownList"]);
-            Assert.Equal("[HOST]", settings["SenderAddress"]);
+            Assert.Equal("[FORMITEM]" + imported[1].FormItemID, settings["SenderAddress"]);
+            Assert.Equal("http://example.org/thanks?a=1&b=2", settings["RedirectUrl"]);
             Assert.Equal("True", settings["ShowLabels"]);
             Assert.Equal(Theme(source), settings["Theme"]);
             Assert.Equal(".plain { color: red }", File.ReadAllText(ThemeFile(source)));
             Assert.Equal("Neu", new BabelFishController().GetString(0, "de-DE", "belverex.Form.Settings." + target, "Subject").StringText);
 
-            FormSubmissionInfo submission = controller.GetAll(target).Single();
+            // Each submission carries exactly its own files.
+            Assert.Equal(2, export.Split(new[] { "<File>" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(2, controller.GetAll(target).Count);
+            FormSubmissionInfo submission = controller.GetAll(target).Single(s => s.GetValue("CV0") != "");
             Assert.Equal(new DateTime(2026, 5, 6, 7, 8, 9), submission.FormSubmissionDate);
             Assert.Equal("de-DE", submission.FormSubmissionLocale);
-            Assert.Equal("cv.txt", submission.GetValue("CV"));
+            Assert.Equal("cv.txt", submission.GetValue("CV0"));
             Assert.Equal("my cv", File.ReadAllText(Received(target, "cv.txt")));
+            Assert.Equal("my photo", File.ReadAllText(Received(target, "photo.txt")));
+
+            // A literal sender, markup and all, comes back as it was.
+            modules.UpdateModuleSetting(source, "SenderAddress", "Forms <forms@example.org>");
+            int literal = Db.NewModule();
+            controller.ImportModule(literal, controller.ExportModule(source), "02.03.00", -1);
+            Assert.Equal("Forms <forms@example.org>", modules.GetModule(literal, -1, true).ModuleSettings["SenderAddress"]);
         }
 
         [Fact]
@@ -108,7 +126,7 @@ namespace belverex.DNN.Modules.Form.Tests
         {
             int target = Db.NewModule();
             controller.ImportModule(target,
-                "<dorlaBex><dorlaBexSettings><GroupOutputBy>Colour</GroupOutputBy><SenderAddress>[ADMIN]</SenderAddress><Subject>Hi</Subject></dorlaBexSettings>" +
+                "<dorlaBex><dorlaBexSettings><GroupOutputBy>Colour</GroupOutputBy><SenderAddress>[FORMITEM]Colour</SenderAddress><Subject>Hi</Subject></dorlaBexSettings>" +
                 "<dorlaBexItems><dorlaBexItem><FormItemType>3</FormItemType><FormItemRepeatColumns /><FormItemLabel>Colour</FormItemLabel>" +
                 "<FormItemValue>red;blue</FormItemValue><FormItemSelectedValue>red</FormItemSelectedValue><SortValue>1</SortValue><Required>true</Required>" +
                 "<Width>20</Width><Height /></dorlaBexItem></dorlaBexItems>" +
@@ -124,7 +142,7 @@ namespace belverex.DNN.Modules.Form.Tests
             Assert.Equal(20, item.Width);
             var settings = modules.GetModule(target, -1, true).ModuleSettings;
             Assert.Equal("[FORMITEM]" + item.FormItemID, settings["GroupOutputBy"]);
-            Assert.Equal("[ADMIN]", settings["SenderAddress"]);
+            Assert.Equal("[FORMITEM]" + item.FormItemID, settings["SenderAddress"]);
             Assert.Equal("Hi", new BabelFishController().GetString(0, "en-US", "belverex.Form.Settings." + target, "Subject").StringText);
             FormSubmissionInfo submission = controller.GetAll(target).Single();
             Assert.Equal(new DateTime(2005, 3, 4, 10, 0, 0), submission.FormSubmissionDate);
@@ -135,7 +153,8 @@ namespace belverex.DNN.Modules.Form.Tests
         public void UpgradeMovesReceivedFilesIntoTheModulesFolder()
         {
             int moduleId = Db.NewModule();
-            controller.Add(moduleId, DateTime.Now, Upload("old" + moduleId + ".txt"), true, "", "en-US");
+            // An upload left empty is passed over, and the file after it still moves.
+            controller.Add(moduleId, DateTime.Now, Upload("", "old" + moduleId + ".txt"), true, "", "en-US");
             string old = Path.Combine(Home, "dorlaBex_ReceivedFiles");
             Directory.CreateDirectory(old);
             File.WriteAllText(Path.Combine(old, "old" + moduleId + ".txt"), "old file");
@@ -152,7 +171,7 @@ namespace belverex.DNN.Modules.Form.Tests
             int target = Db.NewModule();
             // A file name that leaves the module's folder is skipped.
             controller.ImportModule(target, export.Replace("<FileName><![CDATA[a.txt]]>", "<FileName><![CDATA[..\\escaped" + target + ".txt]]>"), "02.03.00", -1);
-            Assert.Single(controller.GetAll(target));
+            Assert.Equal(2, controller.GetAll(target).Count);
             Assert.False(File.Exists(Path.Combine(Home, "belverex", "dorlaBex", "ReceivedFiles", "escaped" + target + ".txt")));
 
             // A version that isn't three numbers is the caller's error.

@@ -260,11 +260,11 @@ namespace belverex.DNN.Modules.Form.Business
                                 }
                                 xml.Append("<");
                                 xml.Append(settingKey);
-                                xml.Append(">");
-                                // Written without CDATA, unlike the default case, so an address
-                                // containing '<' or '&' yields malformed XML.
+                                xml.Append("><![CDATA[");
+                                // Wrapped in CDATA, as in the default case, so an address
+                                // containing '<' or '&' stays well-formed.
                                 xml.Append(settingValue);
-                                xml.Append("</");
+                                xml.Append("]]></");
                                 xml.Append(settingKey);
                                 xml.Append(">\r\n");
                                 continue;
@@ -276,9 +276,9 @@ namespace belverex.DNN.Modules.Form.Business
                                 {
                                     xml.Append("<");
                                     xml.Append(settingKey);
-                                    xml.Append(">");
+                                    xml.Append("><![CDATA[");
                                     xml.Append(settingValue);
-                                    xml.Append("</");
+                                    xml.Append("]]></");
                                     xml.Append(settingKey);
                                     xml.Append(">\r\n");
                                 }
@@ -562,17 +562,14 @@ namespace belverex.DNN.Modules.Form.Business
                             {
                                 List<FormItemInfo> items = fsi.GetSubmissionFromXml(fsi.FormSubmission);
                                 string file = string.Empty;
+                                // The buffer is cleared once per submission, so its Files
+                                // element holds exactly the existing uploads of this submission.
+                                if(sbFiles.Length > 0)
+                                    sbFiles.Remove(0, sbFiles.Length);
                                 foreach (FormItemInfo item in items)
                                 {
                                     if (item.FormItemType == FormItemType.FileUpload && !string.IsNullOrEmpty(item.FormItemSelectedValue))
                                     {
-                                        // The buffer is cleared before each upload, so in a
-                                        // submission with several uploads only the last existing
-                                        // file reaches the Files element. When the last uploads
-                                        // are missing on disk, the file collected before them is
-                                        // written again for the next submission.
-                                        if(sbFiles.Length > 0)
-                                            sbFiles.Remove(0, sbFiles.Length);
                                         file = string.Format(
                                             "{0}{1}belverex\\dorlaBex\\{2}\\{3}\\{4}", 
                                             ps.HomeDirectoryMapPath, 
@@ -699,11 +696,11 @@ namespace belverex.DNN.Modules.Form.Business
                                         }
                                         break;
                                     case "SenderAddress":
-                                        // Only the symbolic [HOST] and [ADMIN] sender values are
-                                        // restored directly. A [FORMITEM] sender is not exported
-                                        // as a setting at all, and [USERID] and literal addresses
-                                        // are deleted here.
-                                        if (settingValue == "[HOST]" || settingValue == "[ADMIN]")
+                                        // [HOST], [ADMIN] and literal addresses are restored
+                                        // directly. A [FORMITEM] sender is not exported as a
+                                        // setting but as the item flag read below, and [USERID]
+                                        // is deleted here.
+                                        if (!string.IsNullOrEmpty(settingValue) && !settingValue.StartsWith("[USERID]") && !settingValue.StartsWith("[FORMITEM]"))
                                         {
                                             mc.UpdateModuleSetting(moduleID, settingKey, settingValue);
                                         }
@@ -742,7 +739,7 @@ namespace belverex.DNN.Modules.Form.Business
                                                         break;
                                                     }
                                                     Helpers.CheckFolder(
-                                                        this.PortalID,
+                                                        ps.PortalId,
                                                         string.Format("belverex/dorlaBex/Themes/{0}", settingValue),
                                                         true
                                                     );
@@ -911,13 +908,16 @@ namespace belverex.DNN.Modules.Form.Business
                                     }
                                 }
 
-                                // Items get new IDs on import. The GroupOutputBy, RenderAsHeadline
-                                // and AddToDropDownList settings are rewritten to
+                                // Items get new IDs on import. The SenderAddress, GroupOutputBy,
+                                // RenderAsHeadline and AddToDropDownList settings are rewritten to
                                 // "[FORMITEM]<newID>" from the per-item flags, which remap the
                                 // original IDs.
                                 int newItemID = fic.Add(fii, localeStrings);
-                                // The sender-address flag is exported but not read back here, so a
-                                // [FORMITEM] sender does not survive a round-trip.
+                                if (item["FormItemIsSenderAddress"] != null && Boolean.TryParse(item["FormItemIsSenderAddress"].InnerText, out bool iisa))
+                                {
+                                    if (iisa)
+                                        mc.UpdateModuleSetting(moduleID, "SenderAddress", string.Format("[FORMITEM]{0}", newItemID));
+                                }
                                 if (item["FormItemIsGroupByItem"] != null && Boolean.TryParse(item["FormItemIsGroupByItem"].InnerText, out bool iiigbfi))
                                 {
                                     if (iiigbfi)
@@ -1001,8 +1001,8 @@ namespace belverex.DNN.Modules.Form.Business
                         case "SenderAddress":
                             // In this branch, the inner test tells the empty value (delete) from
                             // [HOST] and [ADMIN] (store). A sender of the form [FORMITEM] is
-                            // deferred, but the resolution loop below never reads it back. Any
-                            // other literal is ignored.
+                            // deferred and resolved by the label after [FORMITEM] in the loop
+                            // below. Any other literal is ignored.
                             if (settingValue == "[HOST]" || settingValue == "[ADMIN]" || string.IsNullOrEmpty(settingValue))
                             {
                                 if (string.IsNullOrEmpty(Convert.ToString(setting.Value)))
@@ -1137,6 +1137,11 @@ namespace belverex.DNN.Modules.Form.Business
                     if (settingsToUpdate.TryGetValue("RenderAsHeadline", out newItemID) && newItemID == item.FormItemLabel)
                     {
                         mc.UpdateModuleSetting(moduleID, "RenderAsHeadline", string.Format("[FORMITEM]{0}", item.FormItemID));
+                    }
+
+                    if (settingsToUpdate.TryGetValue("SenderAddress", out newItemID) && newItemID.Substring(10) == item.FormItemLabel)
+                    {
+                        mc.UpdateModuleSetting(moduleID, "SenderAddress", string.Format("[FORMITEM]{0}", item.FormItemID));
                     }
                 }
 
@@ -1370,12 +1375,13 @@ namespace belverex.DNN.Modules.Form.Business
                                 string fromFileRelativePath = string.Format("dorlaBex_ReceivedFiles/{0}", fileName);
                                 string toFileRelativePath = string.Format("belverex/dorlaBex/{0}/{1}", "ReceivedFiles", moduleID);
 
-                                // A file that is no longer in the old folder gives a null file to
-                                // MoveFile. The resulting exception ends the migration for this
-                                // module and is only logged, and the old folder is then not
-                                // deleted.
+                                // An upload left empty, or a file that is no longer in the old
+                                // folder, gives no file; it is skipped and the next one moved.
+                                DotNetNuke.Services.FileSystem.IFileInfo file = DotNetNuke.Services.FileSystem.FileManager.Instance.GetFile(ps.PortalId, fromFileRelativePath);
+                                if (file == null)
+                                    continue;
                                 DotNetNuke.Services.FileSystem.FileManager.Instance.MoveFile(
-                                    DotNetNuke.Services.FileSystem.FileManager.Instance.GetFile(ps.PortalId, fromFileRelativePath),
+                                    file,
                                     DotNetNuke.Services.FileSystem.FolderManager.Instance.GetFolder(ps.PortalId, toFileRelativePath));
                             }
                         }
