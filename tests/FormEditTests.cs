@@ -49,7 +49,34 @@ namespace belverex.DNN.Modules.Form.Tests
             Assert.Contains("The label is missing in the portal's default language.", browser.Html);
             Assert.Empty(controller.GetAll(moduleId));
         }
-    
+
+        [Fact]
+        public void TheChecksFollowTheTypePickedInTheList()
+        {
+            // A new item's value is checked against its type, even when another language is shown.
+            int moduleId = Db.NewModule();
+            var browser = new Browser().Get("Default.aspx?tabid=2&mid=" + moduleId + "&ctl=Edit");
+            browser.Post("FormEdit$FormItemTypeList", ("FormItemTypeList", ((int)FormItemType.DropDownList).ToString()));
+            browser.Post(Locale, ("FormItemLabelTextBox", "City"), ("FormItemLocaleSelector$locale", "de-DE"));
+            browser.Post(Update);
+            Assert.Contains("The value is missing in the portal's default language.", browser.Html);
+            Assert.Empty(controller.GetAll(moduleId));
+
+            // After a type change the label is still required in the default language alone.
+            browser.Post("FormEdit$FormItemTypeList", ("FormItemTypeList", ((int)FormItemType.TextArea).ToString()));
+            browser.Post(Update, ("FormItemLabelTextBox", ""));
+            Assert.EndsWith("Default.aspx?tabid=2", browser.Url);
+
+            // A stored list changed to a text box needs no value.
+            int id = controller.Add(0, moduleId, FormItemType.DropDownList, null, null, false, false, null, null, LinkTarget.None, null,
+                new System.Collections.Generic.Dictionary<string, string> { { "FormItemLabel.en-US", "Size" }, { "FormItemValue.en-US", "S;M" } });
+            browser.Get("Default.aspx?tabid=2&mid=" + moduleId + "&ctl=Edit&FormItemID=" + id);
+            browser.Post("FormEdit$FormItemTypeList", ("FormItemTypeList", ((int)FormItemType.TextBox).ToString()));
+            browser.Post(Update, ("FormItemValuesTextBox", ""));
+            Assert.EndsWith("Default.aspx?tabid=2", browser.Url);
+            Assert.Equal(FormItemType.TextBox, controller.Get(id).FormItemType);
+        }
+
         [Fact]
         public void ANewDateItemKeepsItsDefaultDateAndRefusesOtherText()
         {
@@ -58,7 +85,11 @@ namespace belverex.DNN.Modules.Form.Tests
             browser.Post("FormEdit$FormItemTypeList", ("FormItemTypeList", ((int)FormItemType.Date).ToString()));
             browser.Post(Update, ("FormItemLabelTextBox", "Born"), ("FormItemValuesTextBox", "no date"));
             Assert.Contains("The value is not a valid date.", browser.Html);
-            browser.Post(Update, ("FormItemLabelTextBox", "Born"), ("FormItemValuesTextBox", "3/4/2001"));
+            // The date stays a date through a language switch.
+            browser.Post(Locale, ("FormItemLabelTextBox", "Born"), ("FormItemValuesTextBox", "3/4/2001"), ("FormItemLocaleSelector$locale", "de-DE"));
+            browser.Post(Locale, ("FormItemLocaleSelector$locale", "en-US"));
+            Assert.Equal("3/4/2001", browser.Fields()["FormEdit$FormItemValuesTextBox"]);
+            browser.Post(Update);
 
             var item = Culture.In("en-US", () => controller.GetAll(moduleId)).Single();
             Assert.Equal(FormItemType.Date, item.FormItemType);

@@ -49,26 +49,29 @@ namespace belverex.DNN.Modules.Form.Tests
                 Item(FormItemType.TextArea, "Note", ""),
                 Item(FormItemType.MultipleSelect, "Colours", "red;OTHER_FOR_CONTROL_3", "teal"),
                 Item(FormItemType.Checkbox, "Agree", "true"),
+                Item(FormItemType.SendCopy, "Copy", "false"),
                 Item(FormItemType.Date, "Born", Birthday.ToString()),
                 Item(FormItemType.FileUpload, "CV", "x1.pdf", extra: "<formItemOriginalFileName>cv.pdf</formItemOriginalFileName>"),
                 Item(FormItemType.RadioButtonList, "Size", "OTHER_FOR_CONTROL_7", "huge"),
-                Item(FormItemType.Hidden, "Source", "ad"));
+                Item(FormItemType.Hidden, "Source", "ad"),
+                Item(FormItemType.Hidden, "Ref", ""));
 
+            string full = submission.ToText(true, true);
             Assert.Equal(
                 "Name:\r\n-----\r\nAnn & Bob\r\n\r\n" +
                 "Note:\r\n-----\r\n-\r\n" +
                 "Colours:\r\n--------\r\n- red\r\n- teal\r\nOther: teal\r\n\r\n" +
                 "Agree:\r\n------\r\nYes\r\n\r\n" +
+                "Copy:\r\n-----\r\nNo\r\n\r\n" +
                 "Born:\r\n-----\r\n3/4/2001\r\n\r\n" +
                 "CV:\r\n---\r\nhttp://127.0.0.1/Portals/0/belverex/dorlaBex/ReceivedFiles/" + moduleId + "/x1.pdf (cv.pdf)\r\n\r\n" +
                 "Size:\r\n-----\r\nhuge\r\n\r\n" +
                 "Source:\r\n-------\r\nad\r\n\r\n" +
-                "IP address: 10.1.2.3\r\n", submission.ToText(true, true));
+                "Ref:\r\n----\r\n-\r\n" +
+                "IP address: 10.1.2.3\r\n", full);
 
-            string plain = submission.ToText();
-            Assert.DoesNotContain("Source", plain);
-            Assert.DoesNotContain("ad\r\n", plain);
-            Assert.DoesNotContain("10.1.2.3", plain);
+            // Hidden items that are not shown, and the IP address, write nothing at all.
+            Assert.Equal(full.Substring(0, full.IndexOf("Source:")), submission.ToText());
         }
 
         [Fact]
@@ -85,6 +88,7 @@ namespace belverex.DNN.Modules.Form.Tests
             Setting("RenderAsHeadline", "[FORMITEM]" + ids["Title"]);
 
             string html = submission.ToHtml();
+            Assert.EndsWith("</td></tr></table>", html);
             // Grouped and headline items are shown apart from the table; the recipient only on request.
             Assert.StartsWith("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\" border=\"0\">" +
                 "<tr><td class=\"Normal\" valign=\"top\"><a href=\"mailto:a@b.org\">a@b.org</a></td></tr>" +

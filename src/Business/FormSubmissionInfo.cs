@@ -289,6 +289,7 @@ namespace belverex.DNN.Modules.Form.Business
                             }
                             break;
                         case FormItemType.Checkbox:
+                        case FormItemType.SendCopy:
                             formResult.Append((Convert.ToBoolean(formItem.FormItemSelectedValue) ? Localization.GetString("Yes.Text") : Localization.GetString("No.Text")) + "\r\n");
                             break;
                         case FormItemType.Date:
@@ -322,11 +323,17 @@ namespace belverex.DNN.Modules.Form.Business
                                 formResult.Append("\r\n");
                             break;
                         case FormItemType.Hidden:
+                            // A hidden item that is not shown writes nothing, not even the line
+                            // break after the item.
+                            if (!showHidden)
+                            {
+                                continue;
+                            }
                             if (String.IsNullOrEmpty(formItem.FormItemSelectedValue))
                             {
                                 formResult.Append("-");
                             }
-                            else if (showHidden)
+                            else
                             {
                                 formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemSelectedValue));
                                 formResult.Append("\r\n");
@@ -542,9 +549,8 @@ namespace belverex.DNN.Modules.Form.Business
                                         }
                                         break;
                                     case FormItemType.Hidden:
-                                        if (!showHidden || String.IsNullOrEmpty(formItem.FormItemSelectedValue))
-                                            formResult.Append("-");
-                                        else
+                                        // A hidden item that is not shown has no row and writes nothing.
+                                        if (showHidden)
                                             formResult.Append(String.IsNullOrEmpty(formItem.FormItemSelectedValue) ? "-" : formItem.FormItemSelectedValue);
                                         break;
                                     case FormItemType.DropDownList:

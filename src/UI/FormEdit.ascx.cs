@@ -669,6 +669,19 @@ namespace belverex.DNN.Modules.Form.UI
           // Only Label values are stored HTML-encoded, so only they are decoded for display.
           this.FormItemValuesTextBox.Text = this.Aquarium.TryGetValue("FormItemValue." + ctrl.CurrentLocale, out value) ? this.Server.HtmlDecode(value) : string.Empty;
         }
+        else if (formItemType == FormItemType.Date && this.Aquarium.TryGetValue("FormItemValue." + ctrl.CurrentLocale, out value) && !string.IsNullOrEmpty(value))
+        {
+          // As in FormItemLocaleSelector_Load: the stored ToBinary number is shown as a date, and a
+          // text that is not such a number as it is.
+          try
+          {
+            this.FormItemValuesTextBox.Text = DateTime.FromBinary(Convert.ToInt64(value)).ToString("d");
+          }
+          catch
+          {
+            this.FormItemValuesTextBox.Text = value;
+          }
+        }
         else
         {
           this.FormItemValuesTextBox.Text = this.Aquarium.TryGetValue("FormItemValue." + ctrl.CurrentLocale, out value) ? value : string.Empty;
@@ -796,8 +809,9 @@ namespace belverex.DNN.Modules.Form.UI
             }
           }
 
-          // Uses the type stored on FormItem, not the type now picked in the list.
-          if (this.FormItemValuesPanel.Visible && Helpers.ValueRequired(this.FormItem.FormItemType))
+          // Uses the type picked in the list, which a new item has before it is stored.
+          FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
+          if (this.FormItemValuesPanel.Visible && Helpers.ValueRequired(formItemType))
           {
             bool exists = this.Aquarium.TryGetValue("FormItemValue." + this.PortalSettings.DefaultLanguage, out value);
             if ((exists && string.IsNullOrEmpty(value)) || (!exists))
@@ -1089,8 +1103,9 @@ namespace belverex.DNN.Modules.Form.UI
 
       // This value is always replaced by one of the two branches below.
       this.FormItemValueValidator.Enabled = Helpers.ValueRequired(formItemType) || (this.FormItemLocaleSelector.CurrentLocale == this.PortalSettings.DefaultLanguage || this.FormItemLocaleSelector.Count == 0);
-      // The label is required whenever its panel shows, without the language check used elsewhere.
-      this.FormItemLabelValidator.Enabled = this.FormItemLabelPanel.Visible;
+      // The label is required when its panel shows, in the default language or when there are no
+      // languages to choose, as elsewhere.
+      this.FormItemLabelValidator.Enabled = this.FormItemLabelPanel.Visible && (this.FormItemLocaleSelector.CurrentLocale == this.PortalSettings.DefaultLanguage || this.FormItemLocaleSelector.Count == 0);
 
       if (formItemType != FormItemType.Date)
       {
