@@ -595,16 +595,7 @@ namespace belverex.DNN.Modules.Form.UI
                     switch (formItem.FormItemType)
                     {
                       case FormItemType.Date:
-                        try
-                        {
-                          // Stored dates are the ToBinary number; a text that is not such a number
-                          // is shown as it is.
-                          this.FormItemValuesTextBox.Text = DateTime.FromBinary(Convert.ToInt64(str.StringText)).ToString("d");
-                        }
-                        catch
-                        {
-                          this.FormItemValuesTextBox.Text = str.StringText;
-                        }
+                        this.FormItemValuesTextBox.Text = DateText(str.StringText);
                         break;
 
                       default:
@@ -661,7 +652,7 @@ namespace belverex.DNN.Modules.Form.UI
 
       // The type comes from the list, not from FormItem, so a type picked but not yet saved is
       // used.
-      FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
+      FormItemType formItemType = this.PickedFormItemType;
       if (this.FormItemValuesPanel.Visible)
       {
         if (formItemType == FormItemType.Label)
@@ -671,16 +662,8 @@ namespace belverex.DNN.Modules.Form.UI
         }
         else if (formItemType == FormItemType.Date && this.Aquarium.TryGetValue("FormItemValue." + ctrl.CurrentLocale, out value) && !string.IsNullOrEmpty(value))
         {
-          // As in FormItemLocaleSelector_Load: the stored ToBinary number is shown as a date, and a
-          // text that is not such a number as it is.
-          try
-          {
-            this.FormItemValuesTextBox.Text = DateTime.FromBinary(Convert.ToInt64(value)).ToString("d");
-          }
-          catch
-          {
-            this.FormItemValuesTextBox.Text = value;
-          }
+          // As in FormItemLocaleSelector_Load.
+          this.FormItemValuesTextBox.Text = DateText(value);
         }
         else
         {
@@ -810,7 +793,7 @@ namespace belverex.DNN.Modules.Form.UI
           }
 
           // Uses the type picked in the list, which a new item has before it is stored.
-          FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
+          FormItemType formItemType = this.PickedFormItemType;
           if (this.FormItemValuesPanel.Visible && Helpers.ValueRequired(formItemType))
           {
             bool exists = this.Aquarium.TryGetValue("FormItemValue." + this.PortalSettings.DefaultLanguage, out value);
@@ -914,6 +897,32 @@ namespace belverex.DNN.Modules.Form.UI
     //
     // Diverse Helfer
     //
+    /// <summary>
+    /// The type picked in the list, which a new item has before it is stored. The list values are
+    /// the enum's integer values, and the type is looked up by position as value - 1. This holds
+    /// only while the FormItemType members are numbered 1, 2, 3 and so on in declaration order;
+    /// value 3 picks the third member.
+    /// </summary>
+    private FormItemType PickedFormItemType
+    {
+      get { return (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1); }
+    }
+
+    /// <summary>
+    /// Stored dates are the ToBinary number; a text that is not such a number is shown as it is.
+    /// </summary>
+    private static string DateText(string stored)
+    {
+      try
+      {
+        return DateTime.FromBinary(Convert.ToInt64(stored)).ToString("d");
+      }
+      catch
+      {
+        return stored;
+      }
+    }
+
     private bool IsFormItemOfModule()
     {
       // New items, with ID 0 or less, always pass; saved items must belong to this portal and
@@ -958,8 +967,7 @@ namespace belverex.DNN.Modules.Form.UI
       this.FormItemOtherPanel.Visible = false;
       this.FormItemValuesLabel.ResourceKey = "FormItemValuesLabel";
 
-      // Same position rule as in UpdateValues: the list value minus one is the enum position.
-      FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
+      FormItemType formItemType = this.PickedFormItemType;
 
       switch (formItemType)
       {
@@ -1175,10 +1183,7 @@ namespace belverex.DNN.Modules.Form.UI
     /// </summary>
     protected void UpdateValues()
     {
-      // The list values are the enum's integer values, and the type is looked up by position as
-      // value - 1. This holds only while the FormItemType members are numbered 1, 2, 3 and so on
-      // in declaration order; value 3 picks the third member.
-      this.FormItem.FormItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
+      this.FormItem.FormItemType = this.PickedFormItemType;
 
       if (this.FormItemWidthPanel.Visible && !string.IsNullOrEmpty(this.FormItemWidthTextBox.Text))
       {
@@ -1259,7 +1264,7 @@ namespace belverex.DNN.Modules.Form.UI
     {
       string value;
       // The type picked in the list, which a new item has not stored yet.
-      FormItemType formItemType = (FormItemType)Enum.GetValues(typeof(FormItemType)).GetValue(Convert.ToInt32(this.FormItemTypeList.SelectedValue) - 1);
+      FormItemType formItemType = this.PickedFormItemType;
 
       if (this.FormItemLabelPanel.Visible)
       {
