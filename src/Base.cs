@@ -232,9 +232,10 @@ namespace belverex.DNN.Modules.Form
                 if (_settings == null)
                 {
                     _settings = ModuleController.GetModule(ModuleID, Null.NullInteger, true).ModuleSettings;
-                    // Needs TabModuleID. After Initialize(portalID, moduleID), TabModuleID keeps
-                    // its previous value, which is 0 on a new instance.
-                    var modInfo = ModuleController.GetModule(ModuleID, TabModuleID, true);
+                    // The module as placed on its tab, which holds the tab-module settings. After
+                    // Initialize(portalID, moduleID), TabID keeps its previous value, which is 0 on
+                    // a new instance.
+                    var modInfo = ModuleController.GetModule(ModuleID, TabID, true);
 
                     Hashtable tabModuleSettings;
                     try //currently there is a bug in DNN which causes GetTabModuleSettings to throw an exception

@@ -21,10 +21,10 @@ namespace belverex.DNN.Modules.Form.Tests
             }
         }
 
-        public static int NewModule()
+        public static int NewModule(int portalId = 0)
         {
             int id = System.Threading.Interlocked.Increment(ref _next) * 10 + new Random().Next(10);
-            Scalar("INSERT INTO modules VALUES (@p0, 0, 2, @p0, 'belverex Form', 'dorlaBex')", id);
+            Scalar("INSERT INTO modules VALUES (@p0, @p1, 2, @p0, 'belverex Form', 'dorlaBex')", id, portalId);
             return id;
         }
     }

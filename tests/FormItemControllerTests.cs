@@ -63,6 +63,13 @@ namespace belverex.DNN.Modules.Form.Tests
             // The link target is kept only for web site items.
             Assert.Equal(0, (int)item.FormItemLinkTarget);
             Assert.Equal("", Culture.In("de-DE", () => controller.Get(id)).FormItemLabel);
+
+            // Changed field by field, an item of another portal keeps its texts under that portal.
+            int inPortal1 = Db.NewModule(1);
+            id = Add(inPortal1, "Name");
+            controller.Change(inPortal1, id, FormItemType.TextBox, null, 1, false, false, null, null, LinkTarget.None, null,
+                new Dictionary<string, string> { { "FormItemLabel.en-US", "Full name" } });
+            Assert.Equal("Full name", Culture.In("en-US", () => controller.Get(id)).FormItemLabel);
         }
 
         [Fact]

@@ -72,6 +72,11 @@ namespace belverex.DNN.Modules.Form.Tests
 
             // Hidden items that are not shown, and the IP address, write nothing at all.
             Assert.Equal(full.Substring(0, full.IndexOf("Source:")), submission.ToText());
+
+            // Outside a request, as from a mail task, only the link to the upload is left out.
+            System.Web.HttpContext.Current = null;
+            Assert.Equal(full.Substring(0, full.IndexOf("Source:")).Replace("http://127.0.0.1/Portals/0/belverex/dorlaBex/ReceivedFiles/" + moduleId + "/x1.pdf (cv.pdf)", ""),
+                submission.ToText());
         }
 
         [Fact]
@@ -83,7 +88,8 @@ namespace belverex.DNN.Modules.Form.Tests
                 Item(FormItemType.EMailAddress, "Mail", "a@b.org"),
                 Item(FormItemType.WebSite, "Site", "http://x.org", extra: "<formItemLinkTarget>2</formItemLinkTarget>"),
                 Item(FormItemType.SendTo, "To", "Sales [sales@x.org]"),
-                Item(FormItemType.Hidden, "Source", "ad"));
+                Item(FormItemType.Hidden, "Source", "ad"),
+                Item(FormItemType.WebSite, "Other site", "javascript:void(0)"));
             Setting("GroupOutputBy", "[FORMITEM]" + ids["City"]);
             Setting("RenderAsHeadline", "[FORMITEM]" + ids["Title"]);
 
@@ -95,6 +101,8 @@ namespace belverex.DNN.Modules.Form.Tests
                 "<tr><td class=\"Normal\" valign=\"top\"><a href=\"http://x.org\" target=\"_blank\">http://x.org</a></td></tr>", html);
             foreach (string hidden in new[] { "Rome", "Hello", "ad<", "Sales", "SubHead" })
                 Assert.DoesNotContain(hidden, html);
+            // Only a web address becomes a link; another scheme is written as text.
+            Assert.Contains("<td class=\"Normal\" valign=\"top\">javascript:void(0)</td>", html);
 
             Setting("ShowLabels", "True");
             Setting("ShowRecipient", "True");

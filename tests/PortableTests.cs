@@ -114,11 +114,13 @@ namespace belverex.DNN.Modules.Form.Tests
             Assert.Equal("my cv", File.ReadAllText(Received(target, "cv.txt")));
             Assert.Equal("my photo", File.ReadAllText(Received(target, "photo.txt")));
 
-            // A literal sender, markup and all, comes back as it was.
+            // A literal sender, markup and all, comes back as it was, and the empty link target
+            // written for None leaves the items' targets unset.
             modules.UpdateModuleSetting(source, "SenderAddress", "Forms <forms@example.org>");
             int literal = Db.NewModule();
-            controller.ImportModule(literal, controller.ExportModule(source), "02.03.00", -1);
+            controller.ImportModule(literal, controller.ExportModule(source).Replace("<FormItemLinkTarget>0</FormItemLinkTarget>", "<FormItemLinkTarget />"), "02.03.00", -1);
             Assert.Equal("Forms <forms@example.org>", modules.GetModule(literal, -1, true).ModuleSettings["SenderAddress"]);
+            Assert.Equal(2, items.GetAll(literal).Count);
         }
 
         [Fact]
@@ -152,15 +154,20 @@ namespace belverex.DNN.Modules.Form.Tests
         [Fact]
         public void UpgradeMovesReceivedFilesIntoTheModulesFolder()
         {
-            int moduleId = Db.NewModule();
-            // An upload left empty is passed over, and the file after it still moves.
-            controller.Add(moduleId, DateTime.Now, Upload("", "old" + moduleId + ".txt"), true, "", "en-US");
+            // Each of two modules finds its file in the old folder.
+            int[] moduleIds = { Db.NewModule(), Db.NewModule() };
             string old = Path.Combine(Home, "dorlaBex_ReceivedFiles");
             Directory.CreateDirectory(old);
-            File.WriteAllText(Path.Combine(old, "old" + moduleId + ".txt"), "old file");
+            foreach (int moduleId in moduleIds)
+            {
+                // An upload left empty is passed over, and the file after it still moves.
+                controller.Add(moduleId, DateTime.Now, Upload("", "old" + moduleId + ".txt"), true, "", "en-US");
+                File.WriteAllText(Path.Combine(old, "old" + moduleId + ".txt"), "old file");
+            }
 
             Assert.Equal("Upgrading to version: 02.03.00", controller.UpgradeModule("02.03.00"));
-            Assert.Equal("old file", File.ReadAllText(Received(moduleId, "old" + moduleId + ".txt")));
+            foreach (int moduleId in moduleIds)
+                Assert.Equal("old file", File.ReadAllText(Received(moduleId, "old" + moduleId + ".txt")));
             Assert.False(Directory.Exists(old));
         }
 

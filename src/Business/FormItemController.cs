@@ -131,7 +131,8 @@ namespace belverex.DNN.Modules.Form.Business
             string validationExpression,
             Dictionary<string, string> aquarium)
         {
-            FormItemInfo fi = new FormItemInfo();
+            // The stored item gives the portal, under which its translations are kept.
+            FormItemInfo fi = Get(formItemID);
             fi.ModuleID = moduleID;
             fi.FormItemID = formItemID;
             fi.FormItemType = formItemType;

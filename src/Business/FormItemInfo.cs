@@ -15,7 +15,7 @@ namespace belverex.DNN.Modules.Form.Business
         #region private members
 
         /// <summary>
-        /// Set only in Fill, from the data reader.
+        /// Set by the full constructor, or in Fill from the data reader.
         /// </summary>
         private int _portalID;
         private string _locale;
@@ -129,6 +129,7 @@ namespace belverex.DNN.Modules.Form.Business
             string formItemHelpText,
             string formItemTemplate)
         {
+            _portalID = portalID;
             ModuleID = moduleID;
             FormItemID = formItemID;
             FormItemType = formItemType;

@@ -876,10 +876,9 @@ namespace belverex.DNN.Modules.Form.Business
                                 {
                                     fii.Height = Convert.ToInt32(item["Height"].InnerText);
                                 }
-                                // ExportModule writes an empty element for None, and an empty
-                                // InnerText fails Convert.ToInt32 here, which aborts the import.
-                                // ImportLegacy also tests for empty.
-                                if (item["FormItemLinkTarget"] != null && item["FormItemLinkTarget"].InnerText != "0")
+                                // ExportModule writes an empty element for None, which, like
+                                // "0", leaves the target unset. ImportLegacy also tests for empty.
+                                if (item["FormItemLinkTarget"] != null && !string.IsNullOrEmpty(item["FormItemLinkTarget"].InnerText) && item["FormItemLinkTarget"].InnerText != "0")
                                 {
                                     fii.FormItemLinkTarget = (LinkTarget)Enum.
                                         GetValues(typeof(LinkTarget)).

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Xml;
 
@@ -253,7 +254,7 @@ namespace belverex.DNN.Modules.Form.Business
                 foreach (FormItemInfo formItem in FormItems)
                 {
                     if (formItem.FormItemType == FormItemType.Hidden && showHidden != false || formItem.FormItemType != FormItemType.Hidden)
-                        formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemLabel) + ":\r\n" + new String('-', formItem.FormItemLabel.Length + 1) + "\r\n");
+                        formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemLabel) + ":\r\n" + new String('-', formItem.FormItemLabel.Length + 1) + "\r\n");
 
                     switch (formItem.FormItemType)
                     {
@@ -273,7 +274,7 @@ namespace belverex.DNN.Modules.Form.Business
                                         if (String.IsNullOrEmpty(formItem.FormItemOtherValue))
                                             formResult.Append("-");
                                         else
-                                            formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemOtherValue));
+                                            formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemOtherValue));
                                     }
                                     else
                                         formResult.Append(selectedValue);
@@ -284,7 +285,7 @@ namespace belverex.DNN.Modules.Form.Business
                             {
                                 formResult.Append(Localization.GetString("Other.Text", "~/DesktopModules/dorlaBex/App_LocalResources/SharedResources.resx"));
                                 formResult.Append(": ");
-                                formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemOtherValue));
+                                formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemOtherValue));
                                 formResult.Append("\r\n");
                             }
                             break;
@@ -335,7 +336,7 @@ namespace belverex.DNN.Modules.Form.Business
                             }
                             else
                             {
-                                formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemSelectedValue));
+                                formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemSelectedValue));
                                 formResult.Append("\r\n");
                             }
                             break;
@@ -350,10 +351,10 @@ namespace belverex.DNN.Modules.Form.Business
                                 if (String.IsNullOrEmpty(formItem.FormItemOtherValue))
                                     formResult.Append("-");
                                 else
-                                    formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemOtherValue));
+                                    formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemOtherValue));
                             }
                             else
-                                formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemSelectedValue));
+                                formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemSelectedValue));
                             formResult.Append("\r\n");
                             break;
                         default:
@@ -363,7 +364,7 @@ namespace belverex.DNN.Modules.Form.Business
                             }
                             else
                             {
-                                formResult.Append(HttpContext.Current.Server.HtmlDecode(formItem.FormItemSelectedValue));
+                                formResult.Append(HttpUtility.HtmlDecode(formItem.FormItemSelectedValue));
                                 formResult.Append("\r\n");
                             }
                             break;
@@ -496,6 +497,12 @@ namespace belverex.DNN.Modules.Form.Business
                                         String linkTarget;
                                         if (String.IsNullOrEmpty(formItem.FormItemSelectedValue))
                                             formResult.Append("-");
+                                        // Only an http or https address, or one without a scheme,
+                                        // becomes a link; another scheme, such as javascript:, is
+                                        // written as text. Entities and blanks are taken out first,
+                                        // as a browser does when it reads the link.
+                                        else if (Regex.IsMatch(Regex.Replace(HttpUtility.HtmlDecode(formItem.FormItemSelectedValue), @"[\x00-\x20]", String.Empty), @"^(?!https?:)[^/?#]*:", RegexOptions.IgnoreCase))
+                                            formResult.Append(formItem.FormItemSelectedValue);
                                         else
                                         {
                                             switch (formItem.FormItemLinkTarget ?? LinkTarget.None)

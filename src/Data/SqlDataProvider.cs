@@ -162,9 +162,9 @@ namespace belverex.DNN.Modules.Form.Data
             try
             {
                 // The nullable and optional values pass through GetNull so that a missing value
-                // reaches the database as NULL. The argument order must match the parameter order
-                // of FormItemInsert.
-                return Convert.ToInt32(SqlHelper.ExecuteScalar(ConnectionString, GetFullyQualifiedName("FormItemInsert"), moduleID, formItemType, GetNull(formItemRepeatColumns), sortOrder, formItemRequired, GetNull(formItemOther), GetNull(width), GetNull(height), GetNull(formItemLinkTarget), GetNull(validationExpression), aquarium));
+                // reaches the database as NULL; the two flags don't, so false is stored as false.
+                // The argument order must match the parameter order of FormItemInsert.
+                return Convert.ToInt32(SqlHelper.ExecuteScalar(ConnectionString, GetFullyQualifiedName("FormItemInsert"), moduleID, formItemType, GetNull(formItemRepeatColumns), sortOrder, formItemRequired, formItemOther, GetNull(width), GetNull(height), GetNull(formItemLinkTarget), GetNull(validationExpression), aquarium));
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace belverex.DNN.Modules.Form.Data
         {
             // The argument order must match the parameter order of FormItemUpdate, with moduleID
             // before formItemID.
-            SqlHelper.ExecuteNonQuery(ConnectionString, GetFullyQualifiedName("FormItemUpdate"), moduleID, formItemID, formItemType, GetNull(formItemRepeatColumns), sortOrder, formItemRequired, GetNull(formItemOther), GetNull(width), GetNull(height), GetNull(formItemLinkTarget), GetNull(validationExpression), aquarium);
+            SqlHelper.ExecuteNonQuery(ConnectionString, GetFullyQualifiedName("FormItemUpdate"), moduleID, formItemID, formItemType, GetNull(formItemRepeatColumns), sortOrder, formItemRequired, formItemOther, GetNull(width), GetNull(height), GetNull(formItemLinkTarget), GetNull(validationExpression), aquarium);
         }
 
         /// <summary>

@@ -496,12 +496,11 @@ namespace belverex.DNN.Modules.Form.UI
               this.FormItemHeightTextBox.Text = this.FormItem.Height.ToString();
               this.FormItemRepeatColumnsTextBox.Text = this.FormItem.FormItemRepeatColumns.ToString();
               this.FormItemOtherCheckBox.Checked = this.FormItem.FormItemOther;
-              // Value is read without a null check, so a stored item with no link target throws
-              // here.
-              this.FormItemLinkTargetDropDownList.SelectedValue = ((int)this.FormItem.FormItemLinkTarget.Value).ToString();
+              // An item with no link target, null or the 0 that Fill makes of it, shows None.
+              this.FormItemLinkTargetDropDownList.SelectedValue = ((int)(this.FormItem.FormItemLinkTarget > LinkTarget.None ? this.FormItem.FormItemLinkTarget.Value : LinkTarget.None)).ToString();
               this.ValidationExpressionTextBox.Text = this.FormItem.ValidationExpression;
 
-              if (this.FormItem.FormItemLabel == this.SenderAddress)
+              if (this.SenderAddress == string.Format("[FORMITEM]{0}", this.FormItem.FormItemID))
               {
                 this.RequiredCheckBox.Checked = true;
               }
