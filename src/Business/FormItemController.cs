@@ -77,7 +77,7 @@ namespace belverex.DNN.Modules.Form.Business
             // after the second are ignored.
             foreach (KeyValuePair<string, string> pair in aquarium)
             {
-                string[] aSplit = pair.Key.ToString().Split('.');
+                string[] aSplit = pair.Key.Split('.');
                 // On insert, empty texts are simply left out.
                 if (!String.IsNullOrEmpty(pair.Value))
                 {
@@ -155,7 +155,7 @@ namespace belverex.DNN.Modules.Form.Business
             sb.Append("<Aquarium>");
             foreach (KeyValuePair<string, string> pair in aquarium)
             {
-                string[] aSplit = pair.Key.ToString().Split('.');
+                string[] aSplit = pair.Key.Split('.');
                 // On update, an empty text deletes the stored translation instead of writing it.
                 if (!String.IsNullOrEmpty(pair.Value))
                 {

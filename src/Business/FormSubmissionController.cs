@@ -492,7 +492,7 @@ namespace belverex.DNN.Modules.Form.Business
                         {
                             // Only non-empty translations are exported. The keys are the BabelFish
                             // string keys that the importer combines with the locale.
-                            bfis = BabelFishController.GetStrings(ps.PortalId, string.Format("belverex.Form.FormItem.{0}", Convert.ToString(fii.FormItemID)), false);
+                            bfis = BabelFishController.GetStrings(ps.PortalId, string.Format("belverex.Form.FormItem.{0}", fii.FormItemID), false);
                             xml.Append("<Aquarium>\r\n");
                             foreach (BabelFishInfo bfi in bfis)
                             {
@@ -1181,12 +1181,12 @@ namespace belverex.DNN.Modules.Form.Business
                     if (ver1 == 1 || ver1 == 2 && ver2 < 3)
                     {
                         // submission
-                        fsi.FormSubmission = item["formSubmission"].OuterXml.ToString();
+                        fsi.FormSubmission = item["formSubmission"].OuterXml;
                     }
                     else
                     {
                         // submission
-                        fsi.FormSubmission = item["FormSubmission"].OuterXml.ToString();
+                        fsi.FormSubmission = item["FormSubmission"].OuterXml;
                     }
 
                     // Only the exact string "01.00.00" stores a culture-formatted date. A date

@@ -837,7 +837,7 @@ namespace belverex.DNN.Modules.Form.Business
             FormSubmissionApproved  = Convert.ToBoolean(Null.SetNull(dr["FormSubmissionApproved"], FormSubmissionApproved));
             FormSubmissionIPAddress = Convert.ToString(Null.SetNull(dr["FormSubmissionIPAddress"], FormSubmissionIPAddress));
             FormSubmissionLocale    = Convert.ToString(Null.SetNull(dr["FormSubmissionLocale"], FormSubmissionLocale));
-            _portalID               = (Int32?)(Convert.ToInt32(Null.SetNull(dr["PortalID"], PortalID)));
+            _portalID               = Convert.ToInt32(Null.SetNull(dr["PortalID"], PortalID));
         }
 
         public int KeyID

@@ -146,12 +146,12 @@ namespace belverex.DNN.Modules.Form.Data
             // SqlHelper matches these arguments to the procedure's parameters by position. The
             // argument order must therefore match the procedure's parameter order exactly. The
             // caller must close the returned reader, which also closes its connection.
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormItemGetByFormItemID"), formItemID);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormItemGetByFormItemID"), formItemID);
         }
 
         public override IDataReader GetFormItems(int moduleID)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormItemGetByModuleID"), moduleID);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormItemGetByModuleID"), moduleID);
         }
 
         /// <summary>
@@ -222,12 +222,12 @@ namespace belverex.DNN.Modules.Form.Data
 
         public override IDataReader GetFormSubmission(int formSubmissionID)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetByformSubmissionID"), formSubmissionID);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetByformSubmissionID"), formSubmissionID);
         }
 
         public override IDataReader GetFormSubmissions(int moduleID)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetByModuleID"), moduleID);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetByModuleID"), moduleID);
         }
 
         /// <summary>
@@ -236,12 +236,12 @@ namespace belverex.DNN.Modules.Form.Data
         /// </summary>
         public override IDataReader GetCurrentFormSubmissions(int moduleID, DateTime formSubmissionDate)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetCurrentByModuleID"), moduleID, formSubmissionDate);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetCurrentByModuleID"), moduleID, formSubmissionDate);
         }
 
         public override IDataReader GetPublicFormSubmissions(int moduleID, DateTime formSubmissionDate)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetPublicByModuleID"), moduleID, formSubmissionDate);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("FormSubmissionGetPublicByModuleID"), moduleID, formSubmissionDate);
         }
 
         /// <summary>

@@ -182,7 +182,7 @@ namespace belverex.DNN.Modules.Form.UI
       {
         var hideSendCopy = false;
 
-        if (!Convert.ToBoolean(this.SubmitByEMail))
+        if (!this.SubmitByEMail)
         {
           hideSendCopy = true;
         }
