@@ -84,7 +84,6 @@ namespace belverex.DNN.Modules.Form
                 // cambiamos el path
                 if (!sbPhysicalFolderName.ToString().EndsWith("\\"))
                     sbPhysicalFolderName.Append("\\");
-                sbPhysicalFolderName.ToString();
                 sbPhysicalFolderName.Append(folderArray[i]);
                 // Virtual names get a '/' only between segments, so they never start or end with
                 // one.

@@ -29,9 +29,7 @@ namespace belverex.DNN.Modules.Form.Business
         [DataObjectMethod(DataObjectMethodType.Select, false)]
         public List<FormItemInfo> GetAll(int moduleID)
         {
-            IDataReader x = DataProvider.Instance().GetFormItems(moduleID);
-            List<FormItemInfo> retval = CBO.FillCollection<FormItemInfo>(x);
-            return retval;
+            return CBO.FillCollection<FormItemInfo>(DataProvider.Instance().GetFormItems(moduleID));
         }
 
         [DataObjectMethod(DataObjectMethodType.Insert, true)]

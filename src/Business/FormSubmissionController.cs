@@ -210,7 +210,6 @@ namespace belverex.DNN.Modules.Form.Business
             if (HttpContext.Current != null)
             {
                 ps = PortalController.Instance.GetCurrentPortalSettings();
-                HttpContext context = HttpContext.Current;
                 // Initialize sets the portal and module context that this controller uses for the
                 // export.
                 Initialize(ps.PortalId, moduleID);
@@ -255,7 +254,6 @@ namespace belverex.DNN.Modules.Form.Business
                                 // A [USERID] sender is dropped from the export entirely.
                                 if (settingValue.StartsWith("[USERID]"))
                                 {
-                                    xml.Append(string.Empty);
                                     continue;
                                 }
                                 xml.Append("<");
@@ -281,10 +279,6 @@ namespace belverex.DNN.Modules.Form.Business
                                     xml.Append("]]></");
                                     xml.Append(settingKey);
                                     xml.Append(">\r\n");
-                                }
-                                else
-                                {
-                                    xml.Append(string.Empty);
                                 }
                                 continue;
                             case "Theme":

@@ -656,10 +656,9 @@ namespace belverex.DNN.Modules.Form.Business
             return FormItems;
         }
         
-        public FormItemInfo GetItemFromXml(XmlReader xmlReader)
+        public FormItemInfo GetItemFromXml(XmlReader reader)
         {
             FormItemInfo formItemInfo   = new FormItemInfo();
-            XmlReader reader            = xmlReader;
             while (reader.Read())
             {
                 if (reader.NodeType != XmlNodeType.Element) // we want the whole node (differentiated from the whole node's content)

@@ -562,7 +562,6 @@ namespace belverex.DNN.Modules.Form.UI
     /// </summary>
     protected void FormItemLocaleSelector_Load(object sender, System.EventArgs e)
     {
-      var ctrl = (BabelFish.UI.LocaleSelector)sender;
       if (!this.Page.IsPostBack)
       {
         // For a new item the ID is 0, so the key ends in ".0".
@@ -1119,7 +1118,6 @@ namespace belverex.DNN.Modules.Form.UI
         this.FormItemValueValidator.Enabled = Helpers.ValueRequired(formItemType) && (this.FormItemLocaleSelector.CurrentLocale == this.PortalSettings.DefaultLanguage || this.FormItemLocaleSelector.Count == 0);
         this.FormItemValueValidator.Visible = Helpers.ValueRequired(formItemType) && (this.FormItemLocaleSelector.CurrentLocale == this.PortalSettings.DefaultLanguage || this.FormItemLocaleSelector.Count == 0);
         this.FormItemValueRequired.Visible = Helpers.ValueRequired(formItemType) && (this.FormItemLocaleSelector.CurrentLocale == this.PortalSettings.DefaultLanguage || this.FormItemLocaleSelector.Count == 0);
-        this.FormItemValueRequired.Visible = Helpers.ValueRequired(formItemType) && (this.FormItemLocaleSelector.CurrentLocale == this.PortalSettings.DefaultLanguage || this.FormItemLocaleSelector.Count == 0);
 
         this.FormItemValueDateValidator.Enabled = false;
         this.FormItemValueDateValidator.Visible = false;
@@ -1128,7 +1126,6 @@ namespace belverex.DNN.Modules.Form.UI
       {
         this.FormItemValueValidator.Enabled = false;
         this.FormItemValueValidator.Visible = false;
-        this.FormItemValueRequired.Visible = false;
         this.FormItemValueRequired.Visible = false;
 
         this.FormItemValueDateValidator.Enabled = true;
