@@ -568,7 +568,7 @@ namespace belverex.DNN.Modules.Form.Business
                                             "{0}{1}belverex\\dorlaBex\\{2}\\{3}\\{4}", 
                                             ps.HomeDirectoryMapPath, 
                                             ps.HomeDirectoryMapPath.EndsWith("\\") ? string.Empty : "\\",
-                                            "ReceivedFiles",
+                                            Base.UPLOAD_FOLDER,
                                             moduleID,
                                             item.FormItemSelectedValue
                                         );
@@ -1229,7 +1229,7 @@ namespace belverex.DNN.Modules.Form.Business
                         // for submissions that do have files.
                         Helpers.CheckFolder(
                             ps.PortalId,
-                            string.Format("belverex/dorlaBex/{0}/{1}", "ReceivedFiles", moduleID),
+                            string.Format("belverex/dorlaBex/{0}/{1}", Base.UPLOAD_FOLDER, moduleID),
                             true
                         );
                         XmlNode files = item.SelectSingleNode("Files");
@@ -1239,7 +1239,7 @@ namespace belverex.DNN.Modules.Form.Business
                                 "{0}{1}belverex\\dorlaBex\\{2}\\{3}",
                                 ps.HomeDirectoryMapPath,
                                 ps.HomeDirectoryMapPath.EndsWith("\\") ? string.Empty : "\\",
-                                "ReceivedFiles",
+                                Base.UPLOAD_FOLDER,
                                 moduleID
                             );
                             foreach (XmlNode file in files.SelectNodes("File"))
@@ -1350,7 +1350,7 @@ namespace belverex.DNN.Modules.Form.Business
             {
                 //1. move the files
                 //2. we need moduleID and FormItem.SelectedValue for each entry with Type = 8 for all submissions for the module
-                Helpers.CheckFolder(portalID, string.Format("belverex/dorlaBex/{0}/{1}", "ReceivedFiles", moduleID), true);
+                Helpers.CheckFolder(portalID, string.Format("belverex/dorlaBex/{0}/{1}", Base.UPLOAD_FOLDER, moduleID), true);
                 PortalSettings ps = new PortalSettings(portalID);
                 // The old flat folder is checked once per module, and deleted once it is empty.
                 DotNetNuke.Services.FileSystem.IFolderInfo fi = DotNetNuke.Services.FileSystem.FolderManager.Instance.GetFolder(portalID, "dorlaBex_ReceivedFiles");
@@ -1366,7 +1366,7 @@ namespace belverex.DNN.Modules.Form.Business
                             {
                                 string fileName = fii.FormItemSelectedValue;
                                 string fromFileRelativePath = string.Format("dorlaBex_ReceivedFiles/{0}", fileName);
-                                string toFileRelativePath = string.Format("belverex/dorlaBex/{0}/{1}", "ReceivedFiles", moduleID);
+                                string toFileRelativePath = string.Format("belverex/dorlaBex/{0}/{1}", Base.UPLOAD_FOLDER, moduleID);
 
                                 // An upload left empty, or a file that is no longer in the old
                                 // folder, gives no file; it is skipped and the next one moved.

@@ -810,7 +810,7 @@ namespace belverex.DNN.Modules.Form.Business
             path.Append("belverex/dorlaBex/");
 
             // attach belverex uploadfolder
-            path.Append("ReceivedFiles");
+            path.Append(Base.UPLOAD_FOLDER);
 
             // attach moduleID
             path.Append("/");

@@ -341,7 +341,7 @@ namespace belverex.DNN.Modules.Form.UI
         object formHeaderTemplate = this.Settings["FormHeaderTemplate"];
         if (formHeaderTemplate == null)
         {
-          return "<table width=\"100%\" cellpadding=\"2\" cellspacing=\"2\" border=\"0\"><colgroup><col width=\"30%\"><col width=\"69%\"><col width=\"1%\"></colgroup>";
+          return Base.DEFAULT_FORM_HEADER_TEMPLATE;
         }
         try
         {
@@ -349,7 +349,7 @@ namespace belverex.DNN.Modules.Form.UI
         }
         catch
         {
-          return "<table width=\"100%\" cellpadding=\"2\" cellspacing=\"2\" border=\"0\"><colgroup><col width=\"30%\"><col width=\"69%\"><col width=\"1%\"></colgroup>";
+          return Base.DEFAULT_FORM_HEADER_TEMPLATE;
         }
       }
     }
@@ -361,7 +361,7 @@ namespace belverex.DNN.Modules.Form.UI
         object formItemTemplate = this.Settings["FormItemTemplate"];
         if (formItemTemplate == null)
         {
-          return "<tr valign=\"top\"><td style=\"white-space: nowrap;\">[PENCIL][LABEL]</td><td>[FORMITEM][VALIDATOR]</td><td>[REQUIREDIMAGE]</td></tr>";
+          return Base.DEFAULT_FORM_ITEM_TEMPLATE;
         }
 
         try
@@ -370,7 +370,7 @@ namespace belverex.DNN.Modules.Form.UI
         }
         catch
         {
-          return "<tr valign=\"top\"><td style=\"white-space: nowrap;\">[PENCIL][LABEL]</td><td>[FORMITEM][VALIDATOR]</td><td>[REQUIREDIMAGE]</td></tr>";
+          return Base.DEFAULT_FORM_ITEM_TEMPLATE;
         }
       }
     }
@@ -382,7 +382,7 @@ namespace belverex.DNN.Modules.Form.UI
         object labelTemplate = this.Settings["LabelTemplate"];
         if (labelTemplate == null)
         {
-          return "<tr><td colspan=\"3\">[PENCIL][FORMITEM]</td></tr>";
+          return Base.DEFAULT_FORM_LABEL_TEMPLATE;
         }
 
         try
@@ -391,7 +391,7 @@ namespace belverex.DNN.Modules.Form.UI
         }
         catch
         {
-          return "<tr><td colspan=\"3\">[PENCIL][FORMITEM]</td></tr>";
+          return Base.DEFAULT_FORM_LABEL_TEMPLATE;
         }
       }
     }
@@ -403,7 +403,7 @@ namespace belverex.DNN.Modules.Form.UI
         var formFooterTemplate = this.Settings["FormFooterTemplate"];
         if (formFooterTemplate == null)
         {
-          return "</table>";
+          return Base.DEFAULT_FORM_FOOTER_TEMPLATE;
         }
 
         try
@@ -412,7 +412,7 @@ namespace belverex.DNN.Modules.Form.UI
         }
         catch
         {
-          return "</table>";
+          return Base.DEFAULT_FORM_FOOTER_TEMPLATE;
         }
       }
     }
