@@ -217,7 +217,7 @@ namespace belverex.DNN.Modules.Form.Business
                 StringBuilder xml = new StringBuilder(string.Empty);
                 StringBuilder sbFiles = new StringBuilder(string.Empty);
 
-                int formItemidIsAddressScource = 0;
+                int formItemidIsAddressSource = 0;
                 int formItemidIsGroupByFormItem = 0;
                 int formItemidIsRenderedAsHeadline = 0;
                 int formItemidIsAddedToDropDownList = 0;
@@ -248,7 +248,7 @@ namespace belverex.DNN.Modules.Form.Business
                                 // "[FORMITEM]".
                                 if(settingValue.StartsWith("[FORMITEM]"))
                                 {
-                                    formItemidIsAddressScource = Convert.ToInt32(settingValue.Substring(10));
+                                    formItemidIsAddressSource = Convert.ToInt32(settingValue.Substring(10));
                                     continue;
                                 }
                                 // A [USERID] sender is dropped from the export entirely.
@@ -467,7 +467,7 @@ namespace belverex.DNN.Modules.Form.Business
                         // Each flag is true for at most one item, unless a setting was absent. In
                         // that case the id stays 0 and, with real IDs starting above 0, no item is
                         // flagged.
-                        xml.Append(fii.FormItemID == formItemidIsAddressScource);
+                        xml.Append(fii.FormItemID == formItemidIsAddressSource);
                         xml.Append("</FormItemIsSenderAddress>");
 
                         xml.Append("<FormItemIsGroupByItem>");
@@ -882,9 +882,9 @@ namespace belverex.DNN.Modules.Form.Business
                                 {
                                     fii.ValidationExpression = item["ValidationExpression"].InnerText;
                                 }
-                                if (item["FormItemOther"] != null && Boolean.TryParse(item["FormItemOther"].InnerText, out bool fiif))
+                                if (item["FormItemOther"] != null && Boolean.TryParse(item["FormItemOther"].InnerText, out bool formItemOther))
                                 {
-                                    fii.FormItemOther = fiif;
+                                    fii.FormItemOther = formItemOther;
                                 }
 
                                 Dictionary<string, string> localeStrings = new Dictionary<string, string>();
@@ -906,24 +906,24 @@ namespace belverex.DNN.Modules.Form.Business
                                 // "[FORMITEM]<newID>" from the per-item flags, which remap the
                                 // original IDs.
                                 int newItemID = fic.Add(fii, localeStrings);
-                                if (item["FormItemIsSenderAddress"] != null && Boolean.TryParse(item["FormItemIsSenderAddress"].InnerText, out bool iisa))
+                                if (item["FormItemIsSenderAddress"] != null && Boolean.TryParse(item["FormItemIsSenderAddress"].InnerText, out bool isSenderAddress))
                                 {
-                                    if (iisa)
+                                    if (isSenderAddress)
                                         mc.UpdateModuleSetting(moduleID, "SenderAddress", string.Format("[FORMITEM]{0}", newItemID));
                                 }
-                                if (item["FormItemIsGroupByItem"] != null && Boolean.TryParse(item["FormItemIsGroupByItem"].InnerText, out bool iiigbfi))
+                                if (item["FormItemIsGroupByItem"] != null && Boolean.TryParse(item["FormItemIsGroupByItem"].InnerText, out bool isGroupByItem))
                                 {
-                                    if (iiigbfi)
+                                    if (isGroupByItem)
                                         mc.UpdateModuleSetting(moduleID, "GroupOutputBy", string.Format("[FORMITEM]{0}", newItemID));
                                 }
-                                if (item["FormItemIsRenderedAsHeadline"] != null && Boolean.TryParse(item["FormItemIsRenderedAsHeadline"].InnerText, out bool iirah))
+                                if (item["FormItemIsRenderedAsHeadline"] != null && Boolean.TryParse(item["FormItemIsRenderedAsHeadline"].InnerText, out bool isRenderedAsHeadline))
                                 {
-                                    if (iirah)
+                                    if (isRenderedAsHeadline)
                                         mc.UpdateModuleSetting(moduleID, "RenderAsHeadline", string.Format("[FORMITEM]{0}", newItemID));
                                 }
-                                if (item["FormItemIsRAddedToDropDownList"] != null && Boolean.TryParse(item["FormItemIsRAddedToDropDownList"].InnerText, out bool iiradtddl))
+                                if (item["FormItemIsRAddedToDropDownList"] != null && Boolean.TryParse(item["FormItemIsRAddedToDropDownList"].InnerText, out bool isAddedToDropDownList))
                                 {
-                                    if (iiradtddl)
+                                    if (isAddedToDropDownList)
                                         mc.UpdateModuleSetting(moduleID, "AddToDropDownList", string.Format("[FORMITEM]{0}", newItemID));
                                 }
                             }
@@ -1117,22 +1117,22 @@ namespace belverex.DNN.Modules.Form.Business
                 {
                     // Matching is exact and case-sensitive on the label text that was stored with
                     // the legacy setting.
-                    if (settingsToUpdate.TryGetValue("AddToDropDownList", out string newItemID) && newItemID == item.FormItemLabel)
+                    if (settingsToUpdate.TryGetValue("AddToDropDownList", out string settingValue) && settingValue == item.FormItemLabel)
                     {
                         mc.UpdateModuleSetting(moduleID, "AddToDropDownList", string.Format("[FORMITEM]{0}", item.FormItemID));
                     }
 
-                    if (settingsToUpdate.TryGetValue("GroupOutputBy", out newItemID) && newItemID == item.FormItemLabel)
+                    if (settingsToUpdate.TryGetValue("GroupOutputBy", out settingValue) && settingValue == item.FormItemLabel)
                     {
                         mc.UpdateModuleSetting(moduleID, "GroupOutputBy", string.Format("[FORMITEM]{0}", item.FormItemID));
                     }
 
-                    if (settingsToUpdate.TryGetValue("RenderAsHeadline", out newItemID) && newItemID == item.FormItemLabel)
+                    if (settingsToUpdate.TryGetValue("RenderAsHeadline", out settingValue) && settingValue == item.FormItemLabel)
                     {
                         mc.UpdateModuleSetting(moduleID, "RenderAsHeadline", string.Format("[FORMITEM]{0}", item.FormItemID));
                     }
 
-                    if (settingsToUpdate.TryGetValue("SenderAddress", out newItemID) && newItemID.Substring(10) == item.FormItemLabel)
+                    if (settingsToUpdate.TryGetValue("SenderAddress", out settingValue) && settingValue.Substring(10) == item.FormItemLabel)
                     {
                         mc.UpdateModuleSetting(moduleID, "SenderAddress", string.Format("[FORMITEM]{0}", item.FormItemID));
                     }

@@ -146,25 +146,25 @@ namespace belverex.DNN.Modules.Form.Business
         public String GetValue(String label)
         {
             // suche die angegebene Position 
-            XmlTextReader XmlReader = new XmlTextReader(new StringReader(FormSubmission));
-            XmlReader.WhitespaceHandling = WhitespaceHandling.None;
-            XmlReader.XmlResolver = null;
+            XmlTextReader xmlReader = new XmlTextReader(new StringReader(FormSubmission));
+            xmlReader.WhitespaceHandling = WhitespaceHandling.None;
+            xmlReader.XmlResolver = null;
             String Value = String.Empty;
             String Label = String.Empty;
 
             // search for a "formItem"
-            while (XmlReader.ReadToFollowing("formItem"))
+            while (xmlReader.ReadToFollowing("formItem"))
             {
                 //search deeper into the XML for value nodes
-                if (XmlReader.ReadToFollowing("formItemSelectedValue"))
+                if (xmlReader.ReadToFollowing("formItemSelectedValue"))
                 {
-                    Value = XmlReader.ReadString();
+                    Value = xmlReader.ReadString();
                 }
 
                 //search deeper into the XML for label nodes
-                if (XmlReader.ReadToFollowing("formItemLabel"))
+                if (xmlReader.ReadToFollowing("formItemLabel"))
                 {
-                    Label = XmlReader.ReadString();
+                    Label = xmlReader.ReadString();
                 }
 
                 if (Label == label)
@@ -637,21 +637,21 @@ namespace belverex.DNN.Modules.Form.Business
 
         public List<FormItemInfo> GetSubmissionFromXml(String xmlSubmissions)
         {
-            XmlTextReader XmlReader     = new XmlTextReader(new StringReader(xmlSubmissions));
-            XmlReader.WhitespaceHandling = WhitespaceHandling.None;
-            XmlReader.XmlResolver = null;
+            XmlTextReader xmlReader     = new XmlTextReader(new StringReader(xmlSubmissions));
+            xmlReader.WhitespaceHandling = WhitespaceHandling.None;
+            xmlReader.XmlResolver = null;
             List<FormItemInfo> FormItems= new List<FormItemInfo>();
-            while (XmlReader.Read())
+            while (xmlReader.Read())
             {
-                if (XmlReader.NodeType == XmlNodeType.Element && XmlReader.Name == "formItem")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "formItem")
                 {
-                    XmlReader includeReader = XmlReader.ReadSubtree();
+                    XmlReader includeReader = xmlReader.ReadSubtree();
                     FormItems.Add(GetItemFromXml(includeReader));
                     includeReader.Close();
                 }
             }
 
-            XmlReader.Close();
+            xmlReader.Close();
 
             return FormItems;
         }
